@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Microsoft.MSEC.Serialization;
+using System.Runtime.Serialization;
 
 namespace Microsoft.MSEC.DataContract
 {
