@@ -233,7 +233,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
 				//
 				//Warn about non-localized strings
 				//
-				validationErrors.Add(GetPropertyNotLocalizedWarning(propertyValue, propertyName));
+				validationErrors.Add(GetPropertyNotLocalizedWarning(propertyName, propertyValue));
 			}
 		}
 
