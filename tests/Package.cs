@@ -163,7 +163,11 @@ namespace Tests
         {
             var json = new JavaScriptSerializer();
             File.WriteAllText(Path.Combine(ResDefDir, "WebServer.resdef"), json.Serialize(ResDef));
-            File.WriteAllText(Path.Combine(ResDefDir, "WebServer.viewdef"), json.Serialize(ViewDef));
+            if (ViewDef != null)
+            {
+                File.WriteAllText(Path.Combine(ResDefDir, "WebServer.viewdef"), json.Serialize(ViewDef));
+            }
+
             if (ResExt != null)
             {
                 File.WriteAllText(Path.Combine(ResExtDir, "WebSite.resext"), json.Serialize(ResExt));

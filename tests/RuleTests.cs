@@ -141,6 +141,13 @@ namespace Tests
             List<IErrorInfo> findings = Run(p => p.ResExt.ResourceExtensionParameters.Add(new Parameter { Name = "Port", Type = "Int" }));
 
             Assert.Equal(Text("ResextParamNotUsedInResdefErr", "Port"), Single(findings, "CrossComponentParameterRule", ErrorLevel.Error).Message);
+
+            findings = Run(p => p.ResDef.ResourceExtensionReferences = null);
+            Assert.Equal(Text("ResextParamNotUsedInResdefErr", "SiteName"), Single(findings, "CrossComponentParameterRule", ErrorLevel.Error).Message);
+
+            // A holder counts in any reference, not only in the first.
+            findings = Run(p => p.ResDef.ResourceExtensionReferences.Insert(0, new ResourceExtensionReference { Name = "Tools", Publisher = "Contoso", Version = "1.0.0.0" }));
+            Assert.DoesNotContain(findings, f => f.RuleName == Text("CrossComponentParameterRule"));
         }
 
         [Fact]
@@ -183,6 +190,10 @@ namespace Tests
 
             Assert.Equal(Text("ReferenceMessage"), Single(findings, "ReferenceRule", ErrorLevel.Warning).Message);
             Assert.Contains(Text("ValidReferenceRuleGroup"), context.PassingRuleGroups);
+
+            // The reference's own alias may differ from the extension's name.
+            findings = Run(p => p.ResDef.ResourceExtensionReferences[0].ReferenceName = "Site");
+            Assert.DoesNotContain(findings, f => f.RuleName == Text("ReferenceRule"));
         }
 
         [Fact]
@@ -258,6 +269,9 @@ namespace Tests
             findings = Run(p => p.ResExt.ResourceExtensionParameters[0].Type = "Integer");
             Assert.Equal(Text("ResExtParamTypeMismatchMessage", "SiteName", "Integer"), Single(findings, "ResExtParamTypeMismatchRule", ErrorLevel.Error).Message);
 
+            findings = Run(p => p.ResDef.ResourceExtensionReferences[0].ResourceExtensionParameterHolders.Add(new ResourceExtensionParameterHolder { ParameterName = "SiteName", ParameterValue = "[Param.VMRoleImage]" }));
+            Assert.DoesNotContain(findings, f => f.RuleName == Text("ResExtParamTypeMismatchRule"));
+
             findings = Run(p => p.ResExt.ResourceExtensionParameters[0].Type = "");
             Assert.Equal(Text("MalformedResExtParamDeclarationErr"), Single(findings, "ParameterRule", ErrorLevel.Error).Message);
         }
@@ -302,6 +316,15 @@ namespace Tests
             IErrorInfo missing = Single(findings, "PropertyMissingInLocaleRuleName", ErrorLevel.Error);
             Assert.Equal(Text("PropertyMissingInLocaleErr", "{{Label}}", "de-DE"), missing.Message);
             Assert.Equal(Text("PropertyNotLocalizedErr", "Description", "A web server"), Single(findings, "PropertyNotLocalizedRule", ErrorLevel.Warning, "Description").Message);
+
+            // A package with no view definition, or one without sections, categories or
+            // parameters, still passes this rule.
+            foreach (Action<Package> change in new Action<Package>[] { p => p.ViewDef = null, p => p.ViewDef.Sections = null, p => p.ViewDef.Sections[0].Categories = null, p => p.Category.Parameters = null })
+            {
+                ValidationContext context;
+                Run(change, out context);
+                Assert.Contains(Text("ValidViewDefLocalizationRuleGroup"), context.PassingRuleGroups);
+            }
         }
 
         [Theory]

@@ -139,7 +139,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
                     // Matching is on the lowercased path because existingFiles holds lowercased
                     // entries. An external entry that no payload prefix matched only produces a
                     // warning.
-                    if (!existingFiles.Contains(external.RelativePath.ToLowerInvariant()))
+                    if (external.RelativePath == null || !existingFiles.Contains(external.RelativePath.ToLowerInvariant()))
                     {
                         errors.Add(new Error { Message = string.Format(LocalizationUtil.GetString("AppPayloadExternalMessage"), external.RelativePath), Recommendation = LocalizationUtil.GetString("AppPayloadExternalRecommendation"), ErrorLevel = ErrorLevel.Warning, RuleName = LocalizationUtil.GetString("AppPayloadExternalRule") });
                     }

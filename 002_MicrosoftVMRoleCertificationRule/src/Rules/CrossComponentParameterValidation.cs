@@ -36,10 +36,10 @@ namespace Microsoft.VMRoleCertificationRules.Rules
 
                 if (declaredResourceExtensionParameters != null && declaredResourceExtensionParameters.Any())
                 {
-                    // Only the first extension reference is checked; an empty list throws here,
-                    // and a null list throws a NullReferenceException.
-                    ResourceExtensionReference rex = context.ResourceDefinition.ResourceExtensionReferences[0];
-                    List<ResourceExtensionParameterHolder> declaredRexHolders = rex.ResourceExtensionParameterHolders;
+                    // The holders of every extension reference count; with no references, or none
+                    // with holders, every declared parameter is reported.
+                    List<ResourceExtensionParameterHolder> declaredRexHolders = (context.ResourceDefinition.ResourceExtensionReferences ?? new List<ResourceExtensionReference>())
+                        .Where(rex => rex != null && rex.ResourceExtensionParameterHolders != null).SelectMany(rex => rex.ResourceExtensionParameterHolders).ToList();
 
                     foreach (Parameter param in declaredResourceExtensionParameters)
                     {

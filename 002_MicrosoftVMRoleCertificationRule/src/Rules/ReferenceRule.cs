@@ -42,7 +42,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
                 // All three identity fields must match the packaged extension, compared
                 // case-insensitively; a difference in any one adds a single warning, not one per
                 // field.
-                if (!string.Equals(resourceExtensionRef.ReferenceName, context.ResourceExtensionDefinition.Name, StringComparison.InvariantCultureIgnoreCase)
+                if (!string.Equals(resourceExtensionRef.Name, context.ResourceExtensionDefinition.Name, StringComparison.InvariantCultureIgnoreCase)
                     || !string.Equals(resourceExtensionRef.Version, context.ResourceExtensionDefinition.Version, StringComparison.InvariantCultureIgnoreCase)
                     || !string.Equals(resourceExtensionRef.Publisher, context.ResourceExtensionDefinition.Publisher, StringComparison.InvariantCultureIgnoreCase))
                 {

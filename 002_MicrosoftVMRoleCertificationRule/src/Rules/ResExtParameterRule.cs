@@ -58,17 +58,16 @@ namespace Microsoft.VMRoleCertificationRules.Rules
                 {
                     foreach (ResourceExtensionReference rex in rexRef)
                     {
-                        foreach (ResourceExtensionParameterHolder holder in rex.ResourceExtensionParameterHolders)
+                        foreach (ResourceExtensionParameterHolder holder in rex.ResourceExtensionParameterHolders ?? new List<ResourceExtensionParameterHolder>())
                         {
                             List<string> parameterNames;
                             // Parse errors are written to a throwaway list, so a malformed holder
                             // value is skipped silently rather than reported by this rule.
                             ParameterizationHelper.ValidateAndGetParameterNames(holder.ParameterValue, out parameterNames, new List<IErrorInfo>());
-                            if (parameterNames.Any())
+                            if (parameterNames.Any() && !declaredRexHolders.ContainsKey(holder.ParameterName))
                             {
-                                // Add throws on a duplicate key, so two holders with the same
-                                // ParameterName, even across different extension references, raise
-                                // an exception.
+                                // Of two holders with the same ParameterName, even across
+                                // different extension references, the first one counts.
                                 declaredRexHolders.Add(holder.ParameterName, parameterNames.First());
                             }
                         }

@@ -121,8 +121,8 @@ namespace Microsoft.VMRoleCertificationRules.Rules
                             // the full recommended set cannot be present.
                             validtionErrors.Add(new Error
                             {
-                                Message = string.Format(LocalizationUtil.GetString("ViewDefParamOrderingMessage"), parametersStr),
-                                Recommendation = LocalizationUtil.GetString("ViewDefParamOrderingRecommendation"),
+                                Message = LocalizationUtil.GetString("ViewDefParamOrderingMessage"),
+                                Recommendation = string.Format(LocalizationUtil.GetString("ViewDefParamOrderingRecommendation"), parametersStr),
                                 ErrorLevel = ErrorLevel.Info,
                                 RuleName = LocalizationUtil.GetString("ViewDefParamOrderingRule")
                             });
@@ -130,11 +130,11 @@ namespace Microsoft.VMRoleCertificationRules.Rules
 
                         //network parameter missing in view definition file
                         IEnumerable<ViewDefParameter> networks = from network in viewDefParamList
-                                                                 where network.Type == ViewDefParameterType.network.ToString()
+                                                                 where string.Equals(network.Type, ViewDefParameterType.network.ToString(), StringComparison.InvariantCultureIgnoreCase)
                                                                  select network;
 
-                        // The network type comparison here is ordinal and case-sensitive, unlike
-                        // the ordering check above.
+                        // The network type is compared ignoring case, as in the ordering check
+                        // above.
                         if (!networks.Any())
                         {
                             validtionErrors.Add(new Error

@@ -21,7 +21,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
 			ICollection<IErrorInfo> validationErrors = new List<IErrorInfo>();
 
 			//If no default locale defined, send an error Message
-			if (string.IsNullOrEmpty(context.ViewDefinition.DefaultLanguageCode))
+			if (context.ViewDefinition != null && string.IsNullOrEmpty(context.ViewDefinition.DefaultLanguageCode))
 			{
 				Error error = new Error
 				              {
@@ -32,7 +32,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
 				              };
 				validationErrors.Add(error);
 			}
-			else
+			else if (context.ViewDefinition != null)
 			{
 				//Check if default locale itself is valid
 				CheckIfValidLocale(context.ViewDefinition.DefaultLanguageCode, validationErrors);
@@ -115,7 +115,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
 
 
 			//Inspect sections
-			foreach (ViewDefSection viewDefSection in viewDef.Sections)
+			foreach (ViewDefSection viewDefSection in viewDef.Sections ?? new List<ViewDefSection>())
 			{
 				InspectViewDefSection(viewDefSection, validationErrors);
 			}
@@ -126,7 +126,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
 			//Inspect section title
 			InspectProperty("Title", viewDefSection.Title, validationErrors);
 
-			foreach (ViewDefCategory viewDefCategory in viewDefSection.Categories)
+			foreach (ViewDefCategory viewDefCategory in viewDefSection.Categories ?? new List<ViewDefCategory>())
 			{
 				InspectViewDefCategory(viewDefCategory, validationErrors);
 
@@ -138,7 +138,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
 			//Inspect category name
 			InspectProperty("CategoryName", viewDefCategory.CategoryName, validationErrors);
 
-			foreach (ViewDefParameter viewDefParameter in viewDefCategory.Parameters)
+			foreach (ViewDefParameter viewDefParameter in viewDefCategory.Parameters ?? new List<ViewDefParameter>())
 			{
 				InspectViewDefParameter(viewDefParameter, validationErrors);
 

@@ -36,9 +36,8 @@ namespace Microsoft.VMRoleCertificationRules.Util
         /// <returns>A localized string.</returns>
         public static string GetString(string key)
         {
-            // Uses the thread's formatting culture, not CurrentUICulture, to choose the language;
-            // a missing key returns null.
-            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            // Uses the thread's UI culture to choose the language; a missing key returns null.
+            CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
             string message = GetResourceManager().GetString(key, culture);
 
             return message;
