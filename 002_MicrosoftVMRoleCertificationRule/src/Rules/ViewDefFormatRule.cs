@@ -19,7 +19,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
         /// <returns>List of errors.</returns>
         public IEnumerable<IErrorInfo> ValidateGalleryItem(ValidationContext context)
         {
-            var validtionErrors = new List<IErrorInfo>();
+            var validationErrors = new List<IErrorInfo>();
 
             // The recommended parameter order; its length (five) is the minimum parameter count at
             // which positional comparison is attempted below.
@@ -28,7 +28,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
             // into several localized messages.
             string parametersStr = string.Join(", ", parametersOrder);
 
-            var viewDefParamNames = new List<string>();
+            var viewDefSectionTitles = new List<string>();
             var viewDefParamList = new List<ViewDefParameter>();
 
             if (context.ViewDefinition.Sections != null)
@@ -41,13 +41,13 @@ namespace Microsoft.VMRoleCertificationRules.Rules
                         var viewDefSection = context.ViewDefinition.Sections[i];
                         // Section titles are compared with ordinal, case-sensitive list lookup;
                         // each repeated title after the first adds its own info entry.
-                        if (!viewDefParamNames.Contains(viewDefSection.Title))
+                        if (!viewDefSectionTitles.Contains(viewDefSection.Title))
                         {
-                            viewDefParamNames.Add(viewDefSection.Title);
+                            viewDefSectionTitles.Add(viewDefSection.Title);
                         }
                         else
                         {
-                            validtionErrors.Add(new Error
+                            validationErrors.Add(new Error
                             {
                                 Message = string.Format(LocalizationUtil.GetString("SectionRepeatedMessage"), viewDefSection.Title),
                                 Recommendation = LocalizationUtil.GetString("SectionRepeatedRecommendation"),
@@ -82,7 +82,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
                     // ordering, network and duplicate-name checks are skipped.
                     if (viewDefParamList.Count == 0)
                     {
-                        validtionErrors.Add(new Error
+                        validationErrors.Add(new Error
                         {
                             Message = LocalizationUtil.GetString("ViewDefParamCountMessage"),
                             Recommendation = LocalizationUtil.GetString("ViewDefParamCountRecommendation"),
@@ -102,7 +102,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
                             {
                                 if (!string.Equals(viewDefParamList[i].Type, parametersOrder[i], StringComparison.InvariantCultureIgnoreCase))
                                 {
-                                    validtionErrors.Add(new Error
+                                    validationErrors.Add(new Error
                                     {
                                         Message = LocalizationUtil.GetString("ViewDefParamOrderingMessage"),
                                         Recommendation = string.Format(LocalizationUtil.GetString("ViewDefParamOrderingRecommendation"), parametersStr),
@@ -119,7 +119,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
                         {
                             // Fewer than five parameters always yields the ordering hint, since
                             // the full recommended set cannot be present.
-                            validtionErrors.Add(new Error
+                            validationErrors.Add(new Error
                             {
                                 Message = LocalizationUtil.GetString("ViewDefParamOrderingMessage"),
                                 Recommendation = string.Format(LocalizationUtil.GetString("ViewDefParamOrderingRecommendation"), parametersStr),
@@ -137,7 +137,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
                         // above.
                         if (!networks.Any())
                         {
-                            validtionErrors.Add(new Error
+                            validationErrors.Add(new Error
                             {
                                 Message = LocalizationUtil.GetString("ViewDefParamNetworkMessage"),
                                 Recommendation = LocalizationUtil.GetString("ViewDefParamNetworkRecommendation"),
@@ -152,7 +152,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
                         // repeat; names are compared ordinally.
                         if (names.Distinct().Count() != names.Count())
                         {
-                            validtionErrors.Add(new Error
+                            validationErrors.Add(new Error
                             {
                                 Message = LocalizationUtil.GetString("ViewDefParamRepeatedMessage"),
                                 Recommendation = LocalizationUtil.GetString("ViewDefParamRepeatedRecommendation"),
@@ -166,7 +166,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
                     // checks.
                     if (context.ViewDefinition.Sections.Count > 2)
                     {
-                        validtionErrors.Add(new Error
+                        validationErrors.Add(new Error
                         {
                             Message = LocalizationUtil.GetString("ViewDefParamSectionCountMessage"),
                             Recommendation = LocalizationUtil.GetString("ViewDefParamSectionCountRecommendation"),
@@ -178,7 +178,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
                 else
                 {
                     // An empty section list and a null one produce the same warning.
-                    validtionErrors.Add(new Error
+                    validationErrors.Add(new Error
                     {
                         Message = string.Format(LocalizationUtil.GetString("ViewDefParamSectionsMissingMessage"), parametersStr),
                         Recommendation = LocalizationUtil.GetString("ViewDefParamSectionsMissingRecommendation"),
@@ -189,7 +189,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
             }
             else
             {
-                validtionErrors.Add(new Error
+                validationErrors.Add(new Error
                 {
                     Message = string.Format(LocalizationUtil.GetString("ViewDefParamSectionsMissingMessage"), parametersStr),
                     Recommendation = LocalizationUtil.GetString("ViewDefParamSectionsMissingRecommendation"),
@@ -199,9 +199,9 @@ namespace Microsoft.VMRoleCertificationRules.Rules
             }
 
             // Runs after every branch so the helper sees the complete error list.
-            RuleHelper.AddPassingRuleGroupMessage(context, validtionErrors, LocalizationUtil.GetString("ValidViewDefFormatRuleGroup"));
+            RuleHelper.AddPassingRuleGroupMessage(context, validationErrors, LocalizationUtil.GetString("ValidViewDefFormatRuleGroup"));
 
-            return validtionErrors;
+            return validationErrors;
         }
 
         /// <summary>

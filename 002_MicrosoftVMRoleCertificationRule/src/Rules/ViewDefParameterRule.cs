@@ -25,7 +25,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
         {
             List<IErrorInfo> errors = new List<IErrorInfo>();
 
-            ProcesViewDefSections(context, errors);
+            ProcessViewDefSections(context, errors);
 
             RuleHelper.AddPassingRuleGroupMessage(context, errors, LocalizationUtil.GetString("ValidViewDefParametersRuleGroup"));
 
@@ -39,7 +39,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
         /// <returns>whether the rule has to run on given gallery item</returns>
         public bool RunValidation(ValidationContext context)
         {
-            // ResourceParameters must be non-null, because ProcesViewDefSections iterates over it
+            // ResourceParameters must be non-null, because ProcessViewDefSections iterates over it
             // without checking.
             if (context.ViewDefinition != null && context.ResourceDefinition != null && context.ResourceDefinition.ResourceParameters != null)
             {
@@ -56,7 +56,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
         /// </summary>
         /// <param name="context">Validation context</param>
         /// <param name="errors">Validation errors</param>
-        private void ProcesViewDefSections(ValidationContext context, ICollection<IErrorInfo> errors)
+        private void ProcessViewDefSections(ValidationContext context, ICollection<IErrorInfo> errors)
         {
             // Works as a to-do list: each resource parameter name is removed once a view parameter
             // covers it, and whatever remains at the end is reported as missing from the view
@@ -139,13 +139,13 @@ namespace Microsoft.VMRoleCertificationRules.Rules
                         {
                             // Lazily gets the types of resource parameters with this name; at
                             // least one exists, because the name passed the Contains check above.
-                            IEnumerable<string> resDefNames = from resParam in context.ResourceDefinition.ResourceParameters
+                            IEnumerable<string> resDefParamTypes = from resParam in context.ResourceDefinition.ResourceParameters
                                                               where resParam.Name == param.Name
                                                               select resParam.Type;
 
                             // The type check is skipped when the view type is empty, since that
                             // case is reported separately below.
-                            if (!string.IsNullOrEmpty(param.Type) && resDefNames != null && !this.CheckParameterType(resDefNames.First<string>(), param.Type))
+                            if (!string.IsNullOrEmpty(param.Type) && resDefParamTypes != null && !this.CheckParameterType(resDefParamTypes.First<string>(), param.Type))
                             {
                                 errors.Add(
                                     new Error()
@@ -154,7 +154,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
                                             CultureInfo.InvariantCulture,
                                             LocalizationUtil.GetString("ResDefParamTypeMismatchMessage"),
                                             param.Name,
-                                            resDefNames.First<string>(),
+                                            resDefParamTypes.First<string>(),
                                             param.Type),
                                         Recommendation = LocalizationUtil.GetString(
                                             "ResDefParamTypeMismatchRecommendation"),
