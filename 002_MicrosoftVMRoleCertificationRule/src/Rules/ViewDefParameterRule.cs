@@ -219,8 +219,8 @@ namespace Microsoft.VMRoleCertificationRules.Rules
         {
             // A failed parse leaves the enum at its default value, so unrecognised type strings
             // fall through to the default case below.
-            _ = EnumHelper.TryParse<ViewDefParameterType>(viewDefParamType, true, out ViewDefParameterType vdType);
-            _ = EnumHelper.TryParse<ParameterType>(resDefParamType, true, out ParameterType rdType);
+            Enum.TryParse(viewDefParamType, true, out ViewDefParameterType vdType);
+            Enum.TryParse(resDefParamType, true, out ParameterType rdType);
             switch (vdType)
             {
                 case ViewDefParameterType.Checkbox: return rdType == ParameterType.Boolean;
