@@ -22,8 +22,8 @@ namespace Microsoft.VMRoleCertificationRules.Rules
             // profile, that still produces a mismatch error below.
             if (context.ResourceDefinition != null && context.ResourceDefinition.IntrinsicSettings != null && context.ResourceDefinition.IntrinsicSettings.OperatingSystemProfile != null)
             {
-                resourceDefinitionHasLinuxImageProfile = context.ResourceDefinition.IntrinsicSettings.OperatingSystemProfile.LinuxOperatingSystemProfile != null ? true : false;
-                resourceDefinitionHasWindowsImageProfile = context.ResourceDefinition.IntrinsicSettings.OperatingSystemProfile.WindowsOperatingSystemProfile != null ? true : false;
+                resourceDefinitionHasLinuxImageProfile = context.ResourceDefinition.IntrinsicSettings.OperatingSystemProfile.LinuxOperatingSystemProfile != null;
+                resourceDefinitionHasWindowsImageProfile = context.ResourceDefinition.IntrinsicSettings.OperatingSystemProfile.WindowsOperatingSystemProfile != null;
                 if (resourceDefinitionHasLinuxImageProfile && resourceDefinitionHasWindowsImageProfile)
                 {
                     errors.Add(new Error { Message = LocalizationUtil.GetString("OSProfileMessage"), Recommendation = LocalizationUtil.GetString("OSProfileRecommendation"), ErrorLevel = ErrorLevel.Error, RuleName = LocalizationUtil.GetString("OSProfileRule") });
@@ -35,8 +35,8 @@ namespace Microsoft.VMRoleCertificationRules.Rules
             if (context.ResourceExtensionDefinition != null && context.ResourceExtensionDefinition.ExtensionSettings != null && context.ResourceExtensionDefinition.ExtensionSettings.ApplicationProfile != null)
             {
                 resourceExtensionDefinitionHasAppProfile = true;
-                resourceExtensionDefinitionHasLinuxAppProfile = context.ResourceExtensionDefinition.ExtensionSettings.ApplicationProfile.LinuxApplicationProfile != null ? true : false;
-                resourceExtensionDefinitionHasWindowsAppProfile = context.ResourceExtensionDefinition.ExtensionSettings.ApplicationProfile.WindowsApplicationProfile != null ? true : false;
+                resourceExtensionDefinitionHasLinuxAppProfile = context.ResourceExtensionDefinition.ExtensionSettings.ApplicationProfile.LinuxApplicationProfile != null;
+                resourceExtensionDefinitionHasWindowsAppProfile = context.ResourceExtensionDefinition.ExtensionSettings.ApplicationProfile.WindowsApplicationProfile != null;
                 // Having both Linux and Windows application sections is an error on its own,
                 // separate from the operating system check.
                 if (resourceExtensionDefinitionHasLinuxAppProfile && resourceExtensionDefinitionHasWindowsAppProfile)

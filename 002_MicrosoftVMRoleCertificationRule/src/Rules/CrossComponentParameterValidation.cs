@@ -45,7 +45,7 @@ namespace Microsoft.VMRoleCertificationRules.Rules
                     {
                         // Every declared extension parameter needs a holder with exactly the same
                         // name in the resource definition; a null parameter never matches.
-                        IEnumerable<ResourceExtensionParameterHolder> matchingRexHolderParameters = declaredRexHolders.ToList().Where(holder => param != null && holder.ParameterName == param.Name);
+                        IEnumerable<ResourceExtensionParameterHolder> matchingRexHolderParameters = declaredRexHolders.Where(holder => param != null && holder.ParameterName == param.Name);
 
                         if (!matchingRexHolderParameters.Any())
                         {
