@@ -58,14 +58,14 @@ namespace Microsoft.VMRoleCertificationRules.Rules
                         // "vmrolesize" count as different parameters.
                         if (!DoesDeclaredParametersContain(declaredParams, paramName))
                         {
-                            var err2 = new Error
+                            var err = new Error
                             {
                                 ErrorLevel = ErrorLevel.Error,
                                 Message = string.Format(LocalizationUtil.GetString("NonDefinedParameterUsedErr"), paramName, context.ResourceDefinitionDocName),
                                 Recommendation = string.Format(LocalizationUtil.GetString("NonDefinedParameterUsedReco"), paramName, context.ResourceDefinitionDocName),
                                 RuleName = LocalizationUtil.GetString("ParameterRule")
                             };
-                            this.errors.Add(err2);
+                            this.errors.Add(err);
                         }
                     }
                 }
@@ -73,9 +73,9 @@ namespace Microsoft.VMRoleCertificationRules.Rules
                 {
                     // With nothing declared, every used parameter is undeclared, so each one gets
                     // an error without a lookup.
-                    foreach (var err3 in from resDefParameter in paramUsedInResDef.Keys select new Error { ErrorLevel = ErrorLevel.Error, Message = string.Format(LocalizationUtil.GetString("NonDefinedParameterUsedErr"), resDefParameter, context.ResourceDefinitionDocName), Recommendation = string.Format(LocalizationUtil.GetString("NonDefinedParameterUsedReco"), resDefParameter, context.ResourceDefinitionDocName), RuleName = LocalizationUtil.GetString("ParameterRule") })
+                    foreach (var err in from resDefParameter in paramUsedInResDef.Keys select new Error { ErrorLevel = ErrorLevel.Error, Message = string.Format(LocalizationUtil.GetString("NonDefinedParameterUsedErr"), resDefParameter, context.ResourceDefinitionDocName), Recommendation = string.Format(LocalizationUtil.GetString("NonDefinedParameterUsedReco"), resDefParameter, context.ResourceDefinitionDocName), RuleName = LocalizationUtil.GetString("ParameterRule") })
                     {
-                        this.errors.Add(err3);
+                        this.errors.Add(err);
                     }
                 }
             }
