@@ -316,12 +316,12 @@ namespace Microsoft.VMRoleCertificationRules.Util
         /// below works the same way.
         /// </summary>
         public static Dictionary<string, long> GetParameterUsageCount(
-            ResourceDefinition resourceDefinition, ICollection<IErrorInfo> validationerrors)
+            ResourceDefinition resourceDefinition, ICollection<IErrorInfo> validationErrors)
         {
             JavaScriptSerializer jss = new JavaScriptSerializer();
             string jsonInput = jss.Serialize(resourceDefinition);
 
-            return GetParameterUsageCount(jsonInput, validationerrors);
+            return GetParameterUsageCount(jsonInput, validationErrors);
         }
         public static Dictionary<string, long> GetParameterUsageCount(
             VMRoleResourceExtensionDefinition resourceExtension, ICollection<IErrorInfo> validationErrors)
